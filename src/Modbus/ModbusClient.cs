@@ -115,9 +115,8 @@ namespace Modbus
             this.validateConnection();                                                                // Throw exception if not connected.
             // A request frame is 9 bytes of header and checksum plus 2 bytes per register and must
             // fit in 256 bytes, so at most 123 registers are sent at once (123 * 2 + 9 = 255). The
-            // check only runs after the connection check, and its message reads the same as the
-            // connection error.
-            if ((aRegCount * 2) + 9 > 256) throw new System.Exception("Not connected");    // Too many registers to send in ONE frame!
+            // check only runs after the connection check.
+            if ((aRegCount * 2) + 9 > 256) throw new System.Exception("Too many registers to send in ONE frame!");
             byte index = 0;
             ModbusTransaction transaction = new ModbusTransaction();
             transaction.txBuf_[index++] = serverAddress_;
@@ -157,7 +156,7 @@ namespace Modbus
             transaction.txBuf_[index++] = (byte)ModbusFunctions.READ_DEVICE_IDENTIFICATION;
             // The request carries the MEI type, the read device id code and the object id, five
             // bytes before the checksum.
-            transaction.txBuf_[index++] = (byte)MEI.READ_DEVICE_IDENTIFICATION;
+            transaction.txBuf_[index++] = (byte)Mei.TYPE;
             transaction.txBuf_[index++] = (byte)aDeviceId;
             transaction.txBuf_[index++] = (byte)aObjectId;
             Crc16 crc = new Crc16(transaction.txBuf_, index);
@@ -262,9 +261,9 @@ namespace Modbus
             {
                 uint startRegister = ((uint)aTransaction.txBuf_[2] << 8) + aTransaction.txBuf_[3];              // Get start register number
                 uint regCount = ((uint)aTransaction.txBuf_[4] << 8) + aTransaction.txBuf_[5];                   // Get total register count
-                // The values written are not copied back from the request frame, so this array
-                // holds zeros of the requested length.
-                ushort[] registers = new ushort[regCount];                                                      // TX buffer holds the registers!
+                // The values written are read back from the request frame, from byte 7 (after
+                // address, function, start, count and byte count).
+                byteTab2WordTab(out ushort[] registers, aTransaction.txBuf_, regCount, 7);                      // TX buffer holds the registers!
 
                 this.onMultipleRegistersWrite(this, new MultipleRegistersAccessEventArgs(aTransaction.info_, startRegister, regCount, registers));
             }
