@@ -257,6 +257,7 @@ namespace OvenMonitor
                 setStatus("Open profile: " + ex.Message);
                 return;
             }
+            disconnect();                                                       // live data would mix into the profile
             setChart(chart);
             updateTemperatureUnit();
             setStatus(aFileName);
