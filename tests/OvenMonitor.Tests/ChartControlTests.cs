@@ -5,8 +5,6 @@ using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 using System.Windows.Forms.DataVisualization.Charting;
-using DocumentFormat.OpenXml.Packaging;
-using Cell = DocumentFormat.OpenXml.Spreadsheet.Cell;
 using OvenMonitor.Registers;
 using OvenMonitor.Tools;
 using Xunit;
@@ -73,23 +71,6 @@ namespace OvenMonitor.Tests
             File.WriteAllBytes(file_, bytes);
 
             Assert.Equal(aMessage, Assert.Throws<Exception>(() => new ChartControl().Open(file_)).Message);
-        }
-
-        [Fact]
-        public void excelHoldsTheShownUnitWithItsSuffix()
-        {
-            ChartControl chart = chartWithData(2);
-            chart.setTemperatureUnit(Temperature.Unit.Fahrenheit);
-            chart.exportToExcel(file_);
-
-            using (SpreadsheetDocument document = SpreadsheetDocument.Open(file_, false))
-            {
-                var cells = document.WorkbookPart.WorksheetParts.Single().Worksheet.Descendants<Cell>()
-                    .ToDictionary(c => c.CellReference.Value, c => c.CellValue.Text);
-                Assert.Equal("Front heater [°F]", cells["B2"]);
-                Assert.Equal("69.80", cells["B3"]);                              // 21 °C
-                Assert.Equal("22.10", cells["E4"]);                              // -5.5 °C
-            }
         }
 
         [Fact]

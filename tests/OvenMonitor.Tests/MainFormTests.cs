@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using DocumentFormat.OpenXml.Packaging;
+using Cell = DocumentFormat.OpenXml.Spreadsheet.Cell;
 using License;
 using OvenMonitor.Tools;
 using Xunit;
@@ -36,9 +37,9 @@ namespace OvenMonitor.Tests
             File.Delete(file_);
         }
 
-        private MainForm start()
+        private MainForm start(string aPort = OvenFixture.PORT)
         {
-            form_ = new MainForm(OvenFixture.PORT);
+            form_ = new MainForm(aPort);
             keptAlive_.Add(form_);
             form_.Show();
             Application.DoEvents();
@@ -114,6 +115,17 @@ namespace OvenMonitor.Tests
         }
 
         [Fact]
+        public void monitoringWithoutRepliesAddsNothingAndSaysWhy()
+        {
+            start(OvenFixture.SILENT_PORT);
+            form_.openConnection();
+            form_.startMonitoring();
+
+            Assert.True(OvenFixture.waitUntil(() => form_.statusLabel.Text == "unknown error", 5000), form_.statusLabel.Text);
+            Assert.Empty(form_.chart_.CSeries[0].Points);
+        }
+
+        [Fact]
         public void unitMenuSwitchesTheChartAndIsKept()
         {
             start();
@@ -143,15 +155,20 @@ namespace OvenMonitor.Tests
         }
 
         [Fact]
-        public void exportWritesAWorkbook()
+        public void exportHoldsTheShownUnitWithItsSuffix()
         {
             start();
-            form_.chart_.addData(new DateTime(0).AddSeconds(1), new double[] { 1, 2, 3, 4 });
+            form_.chart_.addData(new DateTime(0).AddSeconds(1), new double[] { 21, 2, 3, -5.5 });
+            menu("&Options", "°&F").PerformClick();
             form_.exportToExcel(file_);
 
             using (SpreadsheetDocument document = SpreadsheetDocument.Open(file_, false))
             {
-                Assert.Single(document.WorkbookPart.WorksheetParts);
+                var cells = document.WorkbookPart.WorksheetParts.Single().Worksheet.Descendants<Cell>()
+                    .ToDictionary(c => c.CellReference.Value, c => c.CellValue.Text);
+                Assert.Equal("Front heater [°F]", cells["B2"]);
+                Assert.Equal("69.80", cells["B3"]);
+                Assert.Equal("22.10", cells["E3"]);
             }
         }
 

@@ -16,8 +16,10 @@ namespace OvenMonitor.Tests
     public class OvenFixture : IDisposable
     {
         public const string PORT = "/tmp/ttyOvenTest";
+        public const string SILENT_PORT = "/tmp/ttyNobodyTest";                 // no oven on its other end
         private const string DEVICE_PORT = "/tmp/ttyOvenTestDevice";
         private readonly Process socat_;
+        private readonly Process silentSocat_;
         private readonly Process oven_;
 
         public OvenFixture()
@@ -25,7 +27,8 @@ namespace OvenMonitor.Tests
             string root = AppDomain.CurrentDomain.BaseDirectory;
             while (!Directory.Exists(Path.Combine(root, "stubs"))) root = Path.GetDirectoryName(root.TrimEnd('/'));
             socat_ = Process.Start("socat", "pty,rawer,link=" + PORT + " pty,rawer,link=" + DEVICE_PORT);
-            Assert.True(waitUntil(() => File.Exists(PORT) && File.Exists(DEVICE_PORT), 5000), "socat gave no pty pair");
+            silentSocat_ = Process.Start("socat", "pty,rawer,link=" + SILENT_PORT + " pty,rawer");
+            Assert.True(waitUntil(() => File.Exists(PORT) && File.Exists(DEVICE_PORT) && File.Exists(SILENT_PORT), 5000), "socat gave no pty pair");
             ProcessStartInfo oven = new ProcessStartInfo("dotnet", Path.Combine(root, "stubs/OvenDevice/bin/Debug/net10.0/OvenDevice.dll") + " " + DEVICE_PORT);
             oven.UseShellExecute = false;
             oven.RedirectStandardOutput = true;
@@ -35,7 +38,7 @@ namespace OvenMonitor.Tests
 
         public void Dispose()
         {
-            foreach (Process process in new[] { oven_, socat_ })
+            foreach (Process process in new[] { oven_, socat_, silentSocat_ })
             {
                 Process.GetProcessById(process.Id).Kill();
                 process.WaitForExit(2000);
