@@ -1,4 +1,6 @@
 using System;
+using System.Drawing;
+using System.Drawing.Printing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -71,6 +73,27 @@ namespace OvenMonitor.Tests
             File.WriteAllBytes(file_, bytes);
 
             Assert.Equal(aMessage, Assert.Throws<Exception>(() => new ChartControl().Open(file_)).Message);
+        }
+
+        [Fact]
+        public void printedPageHoldsTheChart()
+        {
+            ChartControl chart = chartWithData(3);
+            chart.setXAxisAuto();
+            chart.setYAxisAuto();
+            using (Bitmap page = new Bitmap(850, 1100))
+            using (Graphics graphics = Graphics.FromImage(page))
+            {
+                graphics.Clear(Color.White);
+                PrintPageEventArgs e = new PrintPageEventArgs(graphics, Rectangle.Empty, Rectangle.Empty, new PageSettings { Landscape = true });
+                typeof(ChartControl).GetMethod("pd_PrintPage", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(chart, new object[] { null, e });
+
+                int red = 0;
+                for (int x = 0; x < page.Width; x++)
+                    for (int y = 0; y < page.Height; y++)
+                        if (page.GetPixel(x, y).ToArgb() == Color.Red.ToArgb()) red++;
+                Assert.True(red > 100, red + " pixels of the front heater's line");
+            }
         }
 
         [Fact]
