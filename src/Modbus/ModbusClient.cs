@@ -211,6 +211,9 @@ namespace Modbus
                 case ModbusFunctions.READ_MULTIPLE_REGISTERS:               // READ HOLDING REGISTERs, FC 0x03
                     doReadHoldingRegisters(aTransaction);
                     break;
+                case ModbusFunctions.WRITE_SINGLE_REGISTER:                 // WRITE SINGLE REGISTER, FC 0x06
+                    doWriteSingleRegister(aTransaction);
+                    break;
                 case ModbusFunctions.WRITE_MULTIPLE_REGISTERS:              // WRITE MULTIPLE REGISTERS
                     doWriteMultipleRegisters(aTransaction);
                     break;
@@ -252,6 +255,18 @@ namespace Modbus
         // Event : 0x15
         private void doWriteFileRecord(ModbusTransaction aTransaction)
         {
+        }
+
+        // Event : 0x06
+        private void doWriteSingleRegister(ModbusTransaction aTransaction)
+        {
+            if (this.onSingleRegisterWrite != null)
+            {
+                // Register address and value are read back from the request frame, bytes 2..5.
+                uint register = ((uint)aTransaction.txBuf_[2] << 8) + aTransaction.txBuf_[3];                   // Get register number
+                byteTab2WordTab(out ushort[] registers, aTransaction.txBuf_, 1, 4);                             // TX buffer holds the value!
+                this.onSingleRegisterWrite(this, new MultipleRegistersAccessEventArgs(aTransaction.info_, register, 1, registers));
+            }
         }
 
         // Event : 0x10
@@ -394,7 +409,7 @@ namespace Modbus
         public event EventHandler<MultipleRegistersAccessEventArgs> onMultipleRegistersWrite;
         public event EventHandler<FakeEventArgs> onSingleCoilWrite;
         public event EventHandler<FakeEventArgs> onSingleRegisterMaskWrite;
-        public event EventHandler<FakeEventArgs> onSingleRegisterWrite;
+        public event EventHandler<MultipleRegistersAccessEventArgs> onSingleRegisterWrite;
         public event EventHandler<ReadDeviceIdentificationEventArgs> onReadDeviceIdentification;
         public event EventHandler<TranslateExceptionCodeEventArgs> onTranslateExceptionCode;
         #endregion

@@ -18,6 +18,7 @@ namespace OvenMonitor.Tests
             connection_.open(OvenFixture.PORT);
             client_.assignModbusConnection(connection_);
             client_.onHoldingRegistersRead += (s, e) => events_.Add(e);
+            client_.onSingleRegisterWrite += (s, e) => events_.Add(e);
             client_.onMultipleRegistersWrite += (s, e) => events_.Add(e);
             client_.onReadDeviceIdentification += (s, e) => events_.Add(e);
             client_.onTranslateExceptionCode += (s, e) => events_.Add(e);
@@ -50,6 +51,9 @@ namespace OvenMonitor.Tests
             Assert.Equal(16, read(0, 16).Count(r => r != 0));
 
             client_.writeSingleRegister(48, 1000);
+            MultipleRegistersAccessEventArgs written = next<MultipleRegistersAccessEventArgs>();
+            Assert.Equal(ServerReply.NORMAL_REPLY, written.info_.reply_);
+            Assert.Equal(new ushort[] { 1000 }, written.registers_);
             Assert.Equal(new ushort[] { 1000 }, read(48, 1));
 
             client_.writeMultipleRegisters(48, new ushort[] { 1500, 1800 }, 2);
