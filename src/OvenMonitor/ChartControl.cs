@@ -556,7 +556,7 @@ namespace OvenMonitor
 		{
 			if (aData.Count() <= getSeriesCount())
 			{
-				for (int i = 0; i < getSeriesCount(); i++)
+				for (int i = 0; i < aData.Count(); i++)
 				{
 					double yValue = aData[i];
 					this.addValue(i, aTime, yValue);
@@ -627,8 +627,8 @@ namespace OvenMonitor
 		/// </summary>
 		public void setXAxisAuto()
 		{
-			this.chart1.SuspendLayout();
 			if (CSeries.Count == 0) return;
+			this.chart1.SuspendLayout();
 			if (CSeries[0].Points.Count > 0)
 			{
 				Axis axis = this.chart1.ChartAreas[0].AxisX;
@@ -794,6 +794,7 @@ namespace OvenMonitor
             if (result == DialogResult.OK)
             {
 				PrintDocument pd = new PrintDocument();
+				pd.PrinterSettings = this.printDialog1.PrinterSettings;
 				pd.DefaultPageSettings.Landscape = true;
                 pageSetupDialog1.Document = pd;
 
@@ -840,6 +841,7 @@ namespace OvenMonitor
 			pagebounds.Height -= heightOffset;
 
 			chart1.Printing.PrintPaint(e.Graphics, pagebounds);
+			font1.Dispose();
 		}
 
 
@@ -1041,7 +1043,7 @@ namespace OvenMonitor
 				int deltaIndex = (int)(delta.TotalSeconds);
 				for (int i = 0; i < series.Count; i++)
 				{
-					if (deltaIndex > 0 && deltaIndex < series[i].Points.Count)
+					if (deltaIndex >= 0 && deltaIndex < series[i].Points.Count)
 						values[i] = series[i].Points[deltaIndex].YValues[0];
 					else
 						values[i] = Double.NaN;
@@ -1524,53 +1526,58 @@ namespace OvenMonitor
 			public void SaveProfile(string FileName)
 			{
 				System.IO.Stream fs_ = new System.IO.FileStream(FileName, System.IO.FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.None);
-
-				FileStructures.FileHeader fileHeader = new FileStructures.FileHeader();
-				fileHeader.FileTag = FILE_TAG;
-				fileHeader.MagicNo = FILE_MAGIC_NO;
-				fileHeader.FileType = FILE_TYPE;
-				fileHeader.VerMajor = FILE_VERSION_MAJOR;
-				fileHeader.VerMinor = FILE_VERSION_MINOR;
-				fileHeader.ProfileHeaderSize = ProfileHeader.size();
-				fileHeader.Reserved1 = 0;
-				fileHeader.Reserved2 = 0;
-				fileHeader.save(fs_);
-
-				int count = getSeriesCount();
-
-
-				// Refreshes the date, channel count, sizes and positions from the chart before the
-				// header is written, so the header describes the data that follows.
-				updateProfileHeader();
-
-				profileHeader_.save(fs_);
-
-				//channel info
-				for (int i = 0; i < count; i++)
+				try
 				{
-					FileStructures.ChannelDescription channelDesc = new FileStructures.ChannelDescription();
-					string name = chart_.CSeries[i].LegendText;
-					// A legend text longer than 64 characters makes Array.Copy throw here, leaving
-					// the file partly written and the stream open.
-					Array.Copy(Encoding.ASCII.GetBytes(name), channelDesc.Name, name.Count());
-					channelDesc.save(fs_);
-				}
-				//data info
+					FileStructures.FileHeader fileHeader = new FileStructures.FileHeader();
+					fileHeader.FileTag = FILE_TAG;
+					fileHeader.MagicNo = FILE_MAGIC_NO;
+					fileHeader.FileType = FILE_TYPE;
+					fileHeader.VerMajor = FILE_VERSION_MAJOR;
+					fileHeader.VerMinor = FILE_VERSION_MINOR;
+					fileHeader.ProfileHeaderSize = ProfileHeader.size();
+					fileHeader.Reserved1 = 0;
+					fileHeader.Reserved2 = 0;
+					fileHeader.save(fs_);
 
-				for (int i = 0; i < count; i++)
-				{
-					int points_count = chart_.CSeries[i].Points.Count();
-					Raw.serialize(fs_, points_count);
-					DataPointCollection points = chart_.CSeries[i].Points;
-					for (int j = 0; j < points_count; j++)
+					int count = getSeriesCount();
+
+
+					// Refreshes the date, channel count, sizes and positions from the chart before the
+					// header is written, so the header describes the data that follows.
+					updateProfileHeader();
+
+					profileHeader_.save(fs_);
+
+					//channel info
+					for (int i = 0; i < count; i++)
 					{
-						// Empty points are written as NaN, so each channel keeps its full point
-						// count.
-						double value = (points[j].IsEmpty) ? Double.NaN : points[j].YValues[0];
-						Raw.serialize(fs_, value);
+						FileStructures.ChannelDescription channelDesc = new FileStructures.ChannelDescription();
+						string name = chart_.CSeries[i].LegendText;
+						// A legend text longer than 64 characters makes Array.Copy throw here, leaving
+						// the file partly written.
+						Array.Copy(Encoding.ASCII.GetBytes(name), channelDesc.Name, name.Count());
+						channelDesc.save(fs_);
+					}
+					//data info
+
+					for (int i = 0; i < count; i++)
+					{
+						int points_count = chart_.CSeries[i].Points.Count();
+						Raw.serialize(fs_, points_count);
+						DataPointCollection points = chart_.CSeries[i].Points;
+						for (int j = 0; j < points_count; j++)
+						{
+							// Empty points are written as NaN, so each channel keeps its full point
+							// count.
+							double value = (points[j].IsEmpty) ? Double.NaN : points[j].YValues[0];
+							Raw.serialize(fs_, value);
+						}
 					}
 				}
-				fs_.Close();
+				finally
+				{
+					fs_.Close();
+				}
 			}
 			#endregion
 
@@ -1583,64 +1590,71 @@ namespace OvenMonitor
 			public void OpenProfile(string FileName)
 			{
 				System.IO.Stream fs_ = new System.IO.FileStream(FileName, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.None);
-
-				FileStructures.FileHeader fileHeader = new FileStructures.FileHeader();
-				fileHeader.read(fs_);
-				if (fileHeader.FileTag != FILE_TAG)
+				try
 				{
-					fs_.Close();
-					throw new Exception("FILE_TAG");
-				}
-				if (fileHeader.FileType != FILE_TYPE)
-				{
-					fs_.Close();
-					throw new Exception("FILE_TYPE");
-				}
-				if (fileHeader.MagicNo != FILE_MAGIC_NO)
-				{
-					fs_.Close();
-					throw new Exception("FILE_MAGIC_NO");
-				}
-
-				this.profileHeader_.read(fs_);
-
-				int count = profileHeader_.ProfileDescriptor.ChannelCount;
-				// Series are created from the channel count in the file. addValue later indexes
-				// these lists by channel number.
-				chart_.createSeries(count);
-				for (int i = 0; i < count; i++)
-				{
-					FileStructures.ChannelDescription channelDesc = new FileStructures.ChannelDescription();
-					channelDesc.read(fs_);
-					chart_.CSeries[i].LegendText = Encoding.ASCII.GetString(channelDesc.Name);
-					chart_.FSeries[i].LegendText = Encoding.ASCII.GetString(channelDesc.Name);
-					// Names are stored null-padded to 64 bytes. Trimming the trailing zeros gives
-					// the original legend text.
-					char[] c = { '\0' };
-					chart_.CSeries[i].LegendText = chart_.CSeries[i].LegendText.TrimEnd(c);
-					chart_.FSeries[i].LegendText = chart_.FSeries[i].LegendText.TrimEnd(c);
-				}
-
-				for (int i = 0; i < count; i++)
-				{
-					int points_count = 0;
-					points_count = (int)Raw.deserialize(fs_, points_count);
-					// Sample times are not stored. They are rebuilt at a fixed one-second step
-					// starting one second after DateTime(0), so point j of every channel sits at
-					// j+1 seconds.
-					DateTime start_time = new DateTime(0);
-					double value = 0;
-					for (int j = 0; j < points_count; j++)
+					FileStructures.FileHeader fileHeader = new FileStructures.FileHeader();
+					fileHeader.read(fs_);
+					if (fileHeader.FileTag != FILE_TAG)
 					{
-						start_time = start_time.AddSeconds(1);
-						value = (double)Raw.deserialize(fs_, value);
-						// Goes through addValue so the Fahrenheit twin series is filled as well.
-						// This also marks the chart as unsaved.
-						chart_.addValue(i, start_time, value);
+						fs_.Close();
+						throw new Exception("FILE_TAG");
+					}
+					if (fileHeader.FileType != FILE_TYPE)
+					{
+						fs_.Close();
+						throw new Exception("FILE_TYPE");
+					}
+					if (fileHeader.MagicNo != FILE_MAGIC_NO)
+					{
+						fs_.Close();
+						throw new Exception("FILE_MAGIC_NO");
 					}
 
+					this.profileHeader_.read(fs_);
+
+					int count = profileHeader_.ProfileDescriptor.ChannelCount;
+					// Series are created from the channel count in the file, in place of any the chart
+					// holds. addValue later indexes these lists by channel number.
+					chart_.CSeries.Clear();
+					chart_.FSeries.Clear();
+					chart_.createSeries(count);
+					for (int i = 0; i < count; i++)
+					{
+						FileStructures.ChannelDescription channelDesc = new FileStructures.ChannelDescription();
+						channelDesc.read(fs_);
+						chart_.CSeries[i].LegendText = Encoding.ASCII.GetString(channelDesc.Name);
+						chart_.FSeries[i].LegendText = Encoding.ASCII.GetString(channelDesc.Name);
+						// Names are stored null-padded to 64 bytes. Trimming the trailing zeros gives
+						// the original legend text.
+						char[] c = { '\0' };
+						chart_.CSeries[i].LegendText = chart_.CSeries[i].LegendText.TrimEnd(c);
+						chart_.FSeries[i].LegendText = chart_.FSeries[i].LegendText.TrimEnd(c);
+					}
+
+					for (int i = 0; i < count; i++)
+					{
+						int points_count = 0;
+						points_count = (int)Raw.deserialize(fs_, points_count);
+						// Sample times are not stored. They are rebuilt at a fixed one-second step
+						// starting one second after DateTime(0), so point j of every channel sits at
+						// j+1 seconds.
+						DateTime start_time = new DateTime(0);
+						double value = 0;
+						for (int j = 0; j < points_count; j++)
+						{
+							start_time = start_time.AddSeconds(1);
+							value = (double)Raw.deserialize(fs_, value);
+							// Goes through addValue so the Fahrenheit twin series is filled as well.
+							// This also marks the chart as unsaved.
+							chart_.addValue(i, start_time, value);
+						}
+
+					}
 				}
-				fs_.Close();
+				finally
+				{
+					fs_.Close();
+				}
 				// Restores the recording date only after all data is read. The chart's date is
 				// left unchanged if reading throws.
 				chart_.date_ = profileHeader_.ProfileDescriptor.DateTime_;
@@ -1670,125 +1684,129 @@ namespace OvenMonitor
 			public void save(String aFilepath)
 			{
 				SpreadsheetDocument document = SpreadsheetDocument.Create(aFilepath, SpreadsheetDocumentType.Workbook);
-
-				// Add a WorkbookPart to the document.
-				WorkbookPart workbookpart = document.AddWorkbookPart();
-				workbookpart.Workbook = new Workbook();
-
-				WorkbookStylesPart stylesPart1 = workbookpart.AddNewPart<WorkbookStylesPart>();
-				stylesPart1.Stylesheet = CreateStylesheet2();
-				stylesPart1.Stylesheet.Save();
-
-				WorksheetPart worksheetPart = workbookpart.AddNewPart<WorksheetPart>();
-				worksheetPart.Worksheet = new Worksheet(new SheetData());
-
-
-				// Add Sheets to the Workbook.
-				var sheets = document.WorkbookPart.Workbook.AppendChild<Sheets>(new Sheets());
-
-				// Append a new worksheet and associate it with the workbook.
-				var sheet = new Sheet()
+				try
 				{
-					Id = document.WorkbookPart.GetIdOfPart(worksheetPart),
-					SheetId = 1,
-					Name = "Sheet"
-				};
+					// Add a WorkbookPart to the document.
+					WorkbookPart workbookpart = document.AddWorkbookPart();
+					workbookpart.Workbook = new Workbook();
 
-				sheets.Append(sheet);
+					WorkbookStylesPart stylesPart1 = workbookpart.AddNewPart<WorkbookStylesPart>();
+					stylesPart1.Stylesheet = CreateStylesheet2();
+					stylesPart1.Stylesheet.Save();
 
-				//Add header
-				SheetData sheetData = worksheetPart.Worksheet.GetFirstChild<SheetData>();
-				Row row1 = new Row { RowIndex = 1 };
-				sheetData.Append(row1);
-				row1.Append(
-					new Cell()
-					{
-						CellReference = "G1",
-						CellValue = new CellValue("Date"),
-						DataType = CellValues.String,
-						StyleIndex = 10
-					});
-				row1.Append(
-					new Cell()
-					{
-						CellReference = "H1",
-						CellValue = new CellValue(chart_.date_.ToShortDateString()),
-						DataType = CellValues.String,
-						StyleIndex = 10
-					});
-				//add data
-				Row row2 = new Row { RowIndex = 2 };
-				sheetData.Append(row2);
-				row2.Append(
-					new Cell()
-					{
-						CellReference = "A2",
-						CellValue = new CellValue("Time [s]"),
-						DataType = CellValues.String,
-						StyleIndex = 10
-					});
+					WorksheetPart worksheetPart = workbookpart.AddNewPart<WorksheetPart>();
+					worksheetPart.Worksheet = new Worksheet(new SheetData());
 
-				int channel_count = chart_.getSeriesCount();
-				int column = 0;
-				int data_start_col = 2;
-				// Column letters run only from A to J, so at most nine channels fit after the time
-				// column.
-				char[] name = new char[] { 'A', 'B', 'C', 'D', 'E', 'F', 'G', 'H', 'I', 'J' };
-				string suffix = (chart_.getTemperatureUnit() == Temperature.Unit.Celsius) ? "[°C]" : "[°F]";
-				for (int i = 0; i < channel_count; i++)
-				{
-					var value = chart_.CSeries[i].LegendText + " " + suffix;
-					row2.Append(
+
+					// Add Sheets to the Workbook.
+					var sheets = document.WorkbookPart.Workbook.AppendChild<Sheets>(new Sheets());
+
+					// Append a new worksheet and associate it with the workbook.
+					var sheet = new Sheet()
+					{
+						Id = document.WorkbookPart.GetIdOfPart(worksheetPart),
+						SheetId = 1,
+						Name = "Sheet"
+					};
+
+					sheets.Append(sheet);
+
+					//Add header
+					SheetData sheetData = worksheetPart.Worksheet.GetFirstChild<SheetData>();
+					Row row1 = new Row { RowIndex = 1 };
+					sheetData.Append(row1);
+					row1.Append(
 						new Cell()
 						{
-							CellReference = name[(1 + i)] + "" + data_start_col,
-							CellValue = new CellValue(value),
+							CellReference = "G1",
+							CellValue = new CellValue("Date"),
 							DataType = CellValues.String,
 							StyleIndex = 10
 						});
-				}
-				int start_date_col = data_start_col + 1;
-				// The row count comes from channel 0. Each other channel must have at least that
-				// many points or Points[i] throws.
-				int count = chart_.CSeries[0].Points.Count();
-				DateTime start_date = new DateTime(0);
-				for (int i = 0; i < count; i++)
-				{
-					Row row = new Row { };
-					sheetData.Append(row);
-					int row_num = start_date_col + i;
-					start_date = start_date.AddSeconds(1);
-					string value = i.ToString();
-					row.Append(
-							new Cell()
-							{
-								CellReference = name[(column)] + "" + row_num,
-								CellValue = new CellValue(value),
-								DataType = CellValues.Number,
-							});
-					// Exported values follow the displayed unit, matching the header suffix.
-					List<Series> series_list = (chart_.getTemperatureUnit() == Temperature.Unit.Celsius) ? chart_.CSeries : chart_.FSeries;
-					for (int j = 0; j < channel_count; j++)
+					row1.Append(
+						new Cell()
+						{
+							CellReference = "H1",
+							CellValue = new CellValue(chart_.date_.ToShortDateString()),
+							DataType = CellValues.String,
+							StyleIndex = 10
+						});
+					//add data
+					Row row2 = new Row { RowIndex = 2 };
+					sheetData.Append(row2);
+					row2.Append(
+						new Cell()
+						{
+							CellReference = "A2",
+							CellValue = new CellValue("Time [s]"),
+							DataType = CellValues.String,
+							StyleIndex = 10
+						});
+
+					int channel_count = chart_.getSeriesCount();
+					int column = 0;
+					int data_start_col = 2;
+					// Column letters run only from A to J, so at most nine channels fit after the time
+					// column.
+					char[] name = new char[] { 'A', 'B', 'C', 'D', 'E', 'F', 'G', 'H', 'I', 'J' };
+					string suffix = (chart_.getTemperatureUnit() == Temperature.Unit.Celsius) ? "[°C]" : "[°F]";
+					for (int i = 0; i < channel_count; i++)
 					{
-						var point = series_list[j].Points[i];
-						var val = (point.IsEmpty) ? Double.NaN : point.YValues[0];
-						// The invariant culture keeps a dot as the decimal separator, as the
-						// spreadsheet's numeric cell format requires. "F" rounds to two decimals,
-						// for example 123.456 becomes "123.46".
-						var vall = val.ToString("F", CultureInfo.InvariantCulture);
-						row.Append(
+						var value = chart_.CSeries[i].LegendText + " " + suffix;
+						row2.Append(
 							new Cell()
 							{
-								CellReference = name[(column + 1 + j)] + "" + row_num,
-								CellValue = new CellValue(vall),
-								DataType = CellValues.Number,
-								StyleIndex = 2
+								CellReference = name[(1 + i)] + "" + data_start_col,
+								CellValue = new CellValue(value),
+								DataType = CellValues.String,
+								StyleIndex = 10
 							});
 					}
+					int start_date_col = data_start_col + 1;
+					// The row count comes from channel 0. Each other channel must have at least that
+					// many points or Points[i] throws.
+					int count = chart_.CSeries[0].Points.Count();
+					DateTime start_date = new DateTime(0);
+					for (int i = 0; i < count; i++)
+					{
+						Row row = new Row { };
+						sheetData.Append(row);
+						int row_num = start_date_col + i;
+						start_date = start_date.AddSeconds(1);
+						string value = i.ToString();
+						row.Append(
+								new Cell()
+								{
+									CellReference = name[(column)] + "" + row_num,
+									CellValue = new CellValue(value),
+									DataType = CellValues.Number,
+								});
+						// Exported values follow the displayed unit, matching the header suffix.
+						List<Series> series_list = (chart_.getTemperatureUnit() == Temperature.Unit.Celsius) ? chart_.CSeries : chart_.FSeries;
+						for (int j = 0; j < channel_count; j++)
+						{
+							var point = series_list[j].Points[i];
+							var val = (point.IsEmpty) ? Double.NaN : point.YValues[0];
+							// The invariant culture keeps a dot as the decimal separator, as the
+							// spreadsheet's numeric cell format requires. "F" rounds to two decimals,
+							// for example 123.456 becomes "123.46".
+							var vall = val.ToString("F", CultureInfo.InvariantCulture);
+							row.Append(
+								new Cell()
+								{
+									CellReference = name[(column + 1 + j)] + "" + row_num,
+									CellValue = new CellValue(vall),
+									DataType = CellValues.Number,
+									StyleIndex = 2
+								});
+						}
+					}
 				}
-				// Close the document.
-
-				document.Close();
+				finally
+				{
+					// Close the document.
+					document.Close();
+				}
 			}
 
 			#region create styles

@@ -59,6 +59,10 @@ namespace OvenMonitor.Tests
             Assert.Equal(700, description.DeviceDesc.SerialNo);
             Assert.Equal(1600, description.DeviceDesc.Date1);
             Assert.Equal(9, description.DeviceSoft.Id);
+
+            chart.Open(file_);                                                  // in place of the chart's own series
+            Assert.Equal(4, chart.getSeriesCount());
+            Assert.Equal(3, chart.CSeries[0].Points.Count);
         }
 
         [Theory]
@@ -137,6 +141,10 @@ namespace OvenMonitor.Tests
             Assert.False(chart.isSaved());
             chart.Save(file_);
             Assert.True(chart.isSaved());
+
+            chart.addData(new DateTime(0).AddSeconds(2), new double[] { 5, 6 });     // fewer values than series
+            Assert.Equal(6, chart.CSeries[1].Points[1].YValues[0]);
+            Assert.Single(chart.CSeries[2].Points);
         }
 
         [Fact]
