@@ -431,7 +431,7 @@ namespace OvenMonitor
 			desc.Type = aDevice.type;
 			desc.VendorId = aDevice.vendorId;
 			desc.Version = (ushort)aDevice.version;
-			profileStructure_.gerProfileDescriptor().DeviceDesc = desc;
+			profileStructure_.getProfileDescriptor().DeviceDesc = desc;
 		}
 		public void setSoftDescriptor(Registers.SoftDescriptor aSoft)
 		{
@@ -440,11 +440,11 @@ namespace OvenMonitor
 			desc.RegMapRevision = aSoft.regMapRevision;
 			desc.Revision = aSoft.revision;
 			desc.Type = aSoft.type;
-			profileStructure_.gerProfileDescriptor().DeviceSoft = desc;
+			profileStructure_.getProfileDescriptor().DeviceSoft = desc;
 		}
-		public ProfileDescription gerProfileDescriptor()
+		public ProfileDescription getProfileDescriptor()
 		{
-			return profileStructure_.gerProfileDescriptor();
+			return profileStructure_.getProfileDescriptor();
 		}
 		public void exportToExcel(string aFileName)
 		{
@@ -740,7 +740,7 @@ namespace OvenMonitor
 			switch (temperatureUnit_)
 			{
 				case Temperature.Unit.Celsius:
-					switchToCalsius();
+					switchToCelsius();
 					break;
 				case Temperature.Unit.Fahrenheit:
 					switchToFahrenheit();
@@ -755,7 +755,7 @@ namespace OvenMonitor
 		/// The chart shows only one unit's list at a time. Clearing and re-adding inside
 		/// SuspendUpdates avoids redrawing for every series. The helper series is added last.
 		/// </summary>
-		private void switchToCalsius()
+		private void switchToCelsius()
 		{
 			this.chart1.Series.SuspendUpdates();
 			this.chart1.Series.Clear();
@@ -1662,7 +1662,7 @@ namespace OvenMonitor
 			#endregion
 
 
-			public ProfileDescription gerProfileDescriptor()
+			public ProfileDescription getProfileDescriptor()
 			{
 				return profileHeader_.ProfileDescriptor;
 			}

@@ -54,8 +54,8 @@ namespace OvenMonitor.Tests
             Assert.Equal(new[] { 21.0, 22.0, 23.0 }, opened.CSeries[0].Points.Select(p => p.YValues[0]));
             Assert.Equal(-5.5, opened.CSeries[3].Points[2].YValues[0]);
             Assert.Equal(new DateTime(0).AddSeconds(3).ToOADate(), opened.CSeries[0].Points[2].XValue);
-            ChartControl.ProfileDescription description = opened.gerProfileDescriptor();
-            Assert.Equal(chart.gerProfileDescriptor().DateTime_.ToOADate(), description.DateTime_.ToOADate());
+            ChartControl.ProfileDescription description = opened.getProfileDescriptor();
+            Assert.Equal(chart.getProfileDescriptor().DateTime_.ToOADate(), description.DateTime_.ToOADate());
             Assert.Equal(700, description.DeviceDesc.SerialNo);
             Assert.Equal(1600, description.DeviceDesc.Date1);
             Assert.Equal(9, description.DeviceSoft.Id);

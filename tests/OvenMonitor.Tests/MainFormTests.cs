@@ -89,8 +89,8 @@ namespace OvenMonitor.Tests
         public void connectReadsTheOvenAndRefusesWithoutValidLicence()
         {
             Assert.Equal("Licence: FAIL", connectWithLicence(licenceWithoutKeys()));
-            Assert.NotEqual(0, form_.chart_.gerProfileDescriptor().DeviceDesc.SerialNo);
-            Assert.NotEqual(0, form_.chart_.gerProfileDescriptor().DeviceSoft.RegMapRevision);
+            Assert.NotEqual(0, form_.chart_.getProfileDescriptor().DeviceDesc.SerialNo);
+            Assert.NotEqual(0, form_.chart_.getProfileDescriptor().DeviceSoft.RegMapRevision);
         }
 
         [Fact]
