@@ -948,18 +948,18 @@ namespace OvenMonitor
 
 		public void showGrid()
 		{
-			Axis axisX = this.chart1.ChartAreas[0].AxisX;
-			axisX.MajorGrid.Enabled = true;
-			axisX = this.chart1.ChartAreas[0].AxisY;
-			axisX.MajorGrid.Enabled = true;
+			Axis axis = this.chart1.ChartAreas[0].AxisX;
+			axis.MajorGrid.Enabled = true;
+			axis = this.chart1.ChartAreas[0].AxisY;
+			axis.MajorGrid.Enabled = true;
 		}
 
 		public void hideGrid()
 		{
-			Axis axisX = this.chart1.ChartAreas[0].AxisX;
-			axisX.MajorGrid.Enabled = false;
-			axisX = this.chart1.ChartAreas[0].AxisY;
-			axisX.MajorGrid.Enabled = false;
+			Axis axis = this.chart1.ChartAreas[0].AxisX;
+			axis.MajorGrid.Enabled = false;
+			axis = this.chart1.ChartAreas[0].AxisY;
+			axis.MajorGrid.Enabled = false;
 		}
 
 		private void toolStripButton4_CheckedChanged(object sender, EventArgs e)
@@ -986,11 +986,11 @@ namespace OvenMonitor
 		{
 			this.cursorEnabled_ = true;
 
-			Axis axisX = this.chart1.ChartAreas[0].AxisX;
-			this.chart1.ChartAreas[0].CursorX.SetCursorPosition((axisX.ScaleView.ViewMaximum + axisX.ScaleView.ViewMinimum) / 2.0);
+			Axis axis = this.chart1.ChartAreas[0].AxisX;
+			this.chart1.ChartAreas[0].CursorX.SetCursorPosition((axis.ScaleView.ViewMaximum + axis.ScaleView.ViewMinimum) / 2.0);
 
-			axisX = this.chart1.ChartAreas[0].AxisY;
-			this.chart1.ChartAreas[0].CursorY.SetCursorPosition((axisX.ScaleView.ViewMaximum + axisX.ScaleView.ViewMinimum) / 2.0);
+			axis = this.chart1.ChartAreas[0].AxisY;
+			this.chart1.ChartAreas[0].CursorY.SetCursorPosition((axis.ScaleView.ViewMaximum + axis.ScaleView.ViewMinimum) / 2.0);
 			this.chart1.ChartAreas[0].RecalculateAxesScale();
 		}
 
@@ -1745,10 +1745,10 @@ namespace OvenMonitor
 
 					int channel_count = chart_.getSeriesCount();
 					int column = 0;
-					int data_start_col = 2;
+					int header_row = 2;
 					// Column letters run only from A to J, so at most nine channels fit after the time
 					// column.
-					char[] name = new char[] { 'A', 'B', 'C', 'D', 'E', 'F', 'G', 'H', 'I', 'J' };
+					char[] column_letters = new char[] { 'A', 'B', 'C', 'D', 'E', 'F', 'G', 'H', 'I', 'J' };
 					string suffix = (chart_.getTemperatureUnit() == Temperature.Unit.Celsius) ? "[°C]" : "[°F]";
 					for (int i = 0; i < channel_count; i++)
 					{
@@ -1756,13 +1756,13 @@ namespace OvenMonitor
 						row2.Append(
 							new Cell()
 							{
-								CellReference = name[(1 + i)] + "" + data_start_col,
+								CellReference = column_letters[(1 + i)] + "" + header_row,
 								CellValue = new CellValue(value),
 								DataType = CellValues.String,
 								StyleIndex = 10
 							});
 					}
-					int start_date_col = data_start_col + 1;
+					int first_data_row = header_row + 1;
 					// The row count comes from channel 0. Each other channel must have at least that
 					// many points or Points[i] throws.
 					int count = chart_.CSeries[0].Points.Count();
@@ -1771,13 +1771,13 @@ namespace OvenMonitor
 					{
 						Row row = new Row { };
 						sheetData.Append(row);
-						int row_num = start_date_col + i;
+						int row_num = first_data_row + i;
 						start_date = start_date.AddSeconds(1);
 						string value = i.ToString();
 						row.Append(
 								new Cell()
 								{
-									CellReference = name[(column)] + "" + row_num,
+									CellReference = column_letters[(column)] + "" + row_num,
 									CellValue = new CellValue(value),
 									DataType = CellValues.Number,
 								});
@@ -1790,12 +1790,12 @@ namespace OvenMonitor
 							// The invariant culture keeps a dot as the decimal separator, as the
 							// spreadsheet's numeric cell format requires. "F" rounds to two decimals,
 							// for example 123.456 becomes "123.46".
-							var vall = val.ToString("F", CultureInfo.InvariantCulture);
+							var cell_value = val.ToString("F", CultureInfo.InvariantCulture);
 							row.Append(
 								new Cell()
 								{
-									CellReference = name[(column + 1 + j)] + "" + row_num,
-									CellValue = new CellValue(vall),
+									CellReference = column_letters[(column + 1 + j)] + "" + row_num,
+									CellValue = new CellValue(cell_value),
 									DataType = CellValues.Number,
 									StyleIndex = 2
 								});
@@ -2259,11 +2259,11 @@ namespace OvenMonitor
 
 				if (oldPixelScale == 0) return;
 
-				double newaAxisMaximum = aAxis.Maximum * (newPixelScale / oldPixelScale);
+				double newAxisMaximum = aAxis.Maximum * (newPixelScale / oldPixelScale);
 
 
-				if (newaAxisMaximum > aAxis.Minimum)
-					aAxis.Maximum = newaAxisMaximum;
+				if (newAxisMaximum > aAxis.Minimum)
+					aAxis.Maximum = newAxisMaximum;
 			}
 
 
