@@ -415,22 +415,22 @@ namespace OvenMonitor
 		public void setDeviceDescriptor(Registers.DeviceDescriptor aDevice)
 		{
 			CatDeviceDesc desc;
-			desc.BootRevision = (ushort)aDevice.bootRevision;
+			desc.BootRevision = aDevice.bootRevision;
 			desc.CpuId = aDevice.cpuId;
 			desc.CpuSpeed = aDevice.cpuSpeed;
 			desc.Date0 = aDevice.date0;
 			desc.Date1 = aDevice.date1;
 			desc.FactoryId = aDevice.factoryId;
 			desc.Model = aDevice.model;
-			desc.PcbAssembly = (ushort)aDevice.pcbAssembly;
+			desc.PcbAssembly = aDevice.pcbAssembly;
 			desc.PcbId = aDevice.pcbId;
-			desc.PcbRevision = (ushort)aDevice.pcbRevision;
+			desc.PcbRevision = aDevice.pcbRevision;
 			desc.PcbSerialNo = aDevice.pcbSerialNo;
-			desc.Revision = (ushort)aDevice.revision;
+			desc.Revision = aDevice.revision;
 			desc.SerialNo = aDevice.serialNo;
 			desc.Type = aDevice.type;
 			desc.VendorId = aDevice.vendorId;
-			desc.Version = (ushort)aDevice.version;
+			desc.Version = aDevice.version;
 			profileStructure_.getProfileDescriptor().DeviceDesc = desc;
 		}
 		public void setSoftDescriptor(Registers.SoftDescriptor aSoft)
@@ -831,8 +831,7 @@ namespace OvenMonitor
 				(int)g.VisibleClipBounds.Width);
 			}
 			String today = "Date: " + DateTime.Now.ToString();
-			SizeF sz = new SizeF();
-			sz = e.Graphics.MeasureString(today, font1);
+			SizeF sz = e.Graphics.MeasureString(today, font1);
 			g.DrawString(today, font1, Brushes.Black, pagebounds.Width - sz.Width, 10);
 
 			// For an 800-unit-high page, 80 units are reserved above the chart for the title line.
@@ -1766,13 +1765,11 @@ namespace OvenMonitor
 					// The row count comes from channel 0. Each other channel must have at least that
 					// many points or Points[i] throws.
 					int count = chart_.CSeries[0].Points.Count();
-					DateTime start_date = new DateTime(0);
 					for (int i = 0; i < count; i++)
 					{
 						Row row = new Row { };
 						sheetData.Append(row);
 						int row_num = first_data_row + i;
-						start_date = start_date.AddSeconds(1);
 						string value = i.ToString();
 						row.Append(
 								new Cell()
