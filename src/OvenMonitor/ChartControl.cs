@@ -112,7 +112,7 @@ namespace OvenMonitor
 			/// </summary>
 			public static int size()
 			{
-				return 64 + 4 + 5 * 1 + 3 * 1;
+				return FILE_STRING_SIZE + 4 + 5 * 1 + 3 * 1;
 			}
 			public void save(System.IO.Stream aStream)
 			{

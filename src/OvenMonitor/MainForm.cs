@@ -56,7 +56,7 @@ namespace OvenMonitor
             appCfg_ = new AppCfg();
             appCfg_.onDataChanged += appCfg_onDataChanged;
             ChartControl chart = new ChartControl();
-            chart.createSeries(4);
+            chart.createSeries(TEMPERATURE_COUNT);
             setChart(chart);
             updateTemperatureUnit();
         }
