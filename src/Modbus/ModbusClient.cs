@@ -74,7 +74,7 @@ namespace Modbus
             // The checksum is computed over the bytes written so far, then appended high byte
             // first; the index must not move before the Crc16 is built, or the checksum would
             // cover the wrong range.
-            transaction.txBuf_[index++] = (byte)((ushort)(uint)crc >> 8);
+            transaction.txBuf_[index++] = (byte)((uint)crc >> 8);
             transaction.txBuf_[index++] = (byte)(uint)crc;
             // txCount_ includes the two checksum bytes, e.g. 8 for a read request (6 data bytes +
             // 2).
@@ -84,7 +84,7 @@ namespace Modbus
             // returned so callers can match the reply event to this request.
             transaction.info_.Id_ = linkedConnection_.getUniqueId();               // Get an Id
             linkedConnection_.enqueueTransaction(transaction);                      // Transfer to connection layer
-            return (uint)(transaction.info_.Id_);
+            return transaction.info_.Id_;
         }
 
         // Function : 0x06
@@ -100,13 +100,13 @@ namespace Modbus
             transaction.txBuf_[index++] = (byte)(aRegValue >> 8);
             transaction.txBuf_[index++] = (byte)aRegValue;
             Crc16 crc = new Crc16(transaction.txBuf_, index);
-            transaction.txBuf_[index++] = (byte)((ushort)(uint)crc >> 8);
+            transaction.txBuf_[index++] = (byte)((uint)crc >> 8);
             transaction.txBuf_[index++] = (byte)(uint)crc;
             transaction.txCount_ = index;
             transaction.sender_ = this;
             transaction.info_.Id_ = linkedConnection_.getUniqueId();               // Get an Id
             linkedConnection_.enqueueTransaction(transaction);                      // Transfer to connection layer
-            return (uint)(transaction.info_.Id_);
+            return transaction.info_.Id_;
         }
 
         // Function : 0x10
@@ -137,13 +137,13 @@ namespace Modbus
                 transaction.txBuf_[index++] = (byte)(aRegValues[scan] & 0xFF);
             }
             Crc16 crc = new Crc16(transaction.txBuf_, index);
-            transaction.txBuf_[index++] = (byte)((ushort)(uint)crc >> 8);
+            transaction.txBuf_[index++] = (byte)((uint)crc >> 8);
             transaction.txBuf_[index++] = (byte)(uint)crc;
             transaction.txCount_ = index;
             transaction.sender_ = this;
             transaction.info_.Id_ = linkedConnection_.getUniqueId();               // Get an Id
             linkedConnection_.enqueueTransaction(transaction);                      // Transfer to connection layer
-            return (uint)(transaction.info_.Id_);
+            return transaction.info_.Id_;
         }
 
         // Function : 0x2B
@@ -160,13 +160,13 @@ namespace Modbus
             transaction.txBuf_[index++] = (byte)aDeviceId;
             transaction.txBuf_[index++] = (byte)aObjectId;
             Crc16 crc = new Crc16(transaction.txBuf_, index);
-            transaction.txBuf_[index++] = (byte)((ushort)(uint)crc >> 8);
+            transaction.txBuf_[index++] = (byte)((uint)crc >> 8);
             transaction.txBuf_[index++] = (byte)(uint)crc;
             transaction.txCount_ = index;
             transaction.sender_ = this;
             transaction.info_.Id_ = linkedConnection_.getUniqueId();               // Get an Id
             linkedConnection_.enqueueTransaction(transaction);                      // Transfer to connection layer
-            return (uint)(transaction.info_.Id_);
+            return transaction.info_.Id_;
         }
 
 #endregion
@@ -296,7 +296,7 @@ namespace Modbus
                 // rxCount_ can exceed the buffer length, so the smaller of the two bounds every
                 // object read below; a reply shorter than the header still indexes bytes 2..7
                 // directly.
-                int limit = (int)Math.Min((long)aTransaction.rxCount_, (long)aTransaction.rxBuf_.Length);    // bytes actually available in reply
+                int limit = Math.Min(aTransaction.rxCount_, aTransaction.rxBuf_.Length);    // bytes actually available in reply
                 info.MEI_type = aTransaction.rxBuf_[2];
                 info.DeviceIdCode = aTransaction.rxBuf_[3];
                 info.ConformityLevel = aTransaction.rxBuf_[4];
@@ -328,7 +328,7 @@ namespace Modbus
                     // Array.Copy widens each byte into a char, so values are taken as one byte per
                     // character.
                     Array.Copy(aTransaction.rxBuf_, 8 + index, m.string_, 0, m.size_);
-                    m.string_[m.size_] = (char)(0x00);
+                    m.string_[m.size_] = '\0';
 
                     index += m.size_;                                                       // update index
 
@@ -383,9 +383,9 @@ namespace Modbus
             // = 23 for ten registers, or the loop throws.
             for (uint nb = 0; nb < aRegCount; nb++)
             {
-                ushort val = (ushort)aData[aOffset++];
+                ushort val = aData[aOffset++];
                 val = (ushort)(val << 8);
-                val = (ushort)(val + (ushort)aData[aOffset++]);
+                val = (ushort)(val + aData[aOffset++]);
                 aRegisters[nb] = val;
             }
         }
