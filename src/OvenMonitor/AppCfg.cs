@@ -75,29 +75,29 @@ namespace OvenMonitor
         {
             add
             {
-                EventHandler handler2;
-                EventHandler onDataChanged = this.onDataChanged_;
+                EventHandler previous;
+                EventHandler current = this.onDataChanged_;
                 // Lock-free add: the combined list is published only if no other thread replaced
                 // it meanwhile; otherwise the loop retries.
                 do
                 {
-                    handler2 = onDataChanged;
-                    EventHandler handler3 = (EventHandler)Delegate.Combine(handler2, value);
-                    onDataChanged = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.onDataChanged_, handler3, handler2);
+                    previous = current;
+                    EventHandler updated = (EventHandler)Delegate.Combine(previous, value);
+                    current = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.onDataChanged_, updated, previous);
                 }
-                while ((Object)onDataChanged != handler2);
+                while ((Object)current != previous);
             }
             remove
             {
-                EventHandler handler2;
-                EventHandler onDataChanged = this.onDataChanged_;
+                EventHandler previous;
+                EventHandler current = this.onDataChanged_;
                 do
                 {
-                    handler2 = onDataChanged;
-                    EventHandler handler3 = (EventHandler)Delegate.Remove(handler2, value);
-                    onDataChanged = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.onDataChanged_, handler3, handler2);
+                    previous = current;
+                    EventHandler updated = (EventHandler)Delegate.Remove(previous, value);
+                    current = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.onDataChanged_, updated, previous);
                 }
-                while ((Object)onDataChanged != handler2);
+                while ((Object)current != previous);
             }
         }
         public void update()
