@@ -202,9 +202,9 @@ namespace OvenMonitor
 			{
 				// Marshal.SizeOf gives the unmanaged size of the sequential ushort structs: 16*2 =
 				// 32 and 4*2 = 8 bytes.
-				int size1 = Marshal.SizeOf(new CatDeviceDesc());
-				int size2 = Marshal.SizeOf(new CatSoftDesc());
-				return FILE_STRING_SIZE * 2 + FILE_STRING_DESC_SIZE + sizeof(double) + 9 * 4 + size1 + size2 + WorkDescription.size() + PreheatDescription.size();
+				int deviceDescSize = Marshal.SizeOf(new CatDeviceDesc());
+				int softDescSize = Marshal.SizeOf(new CatSoftDesc());
+				return FILE_STRING_SIZE * 2 + FILE_STRING_DESC_SIZE + sizeof(double) + 9 * 4 + deviceDescSize + softDescSize + WorkDescription.size() + PreheatDescription.size();
 			}
 			public void save(System.IO.Stream aStream)
 			{
@@ -1524,7 +1524,7 @@ namespace OvenMonitor
 			/// </summary>
 			public void SaveProfile(string FileName)
 			{
-				System.IO.Stream fs_ = new System.IO.FileStream(FileName, System.IO.FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.None);
+				System.IO.Stream fs = new System.IO.FileStream(FileName, System.IO.FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.None);
 				try
 				{
 					FileStructures.FileHeader fileHeader = new FileStructures.FileHeader();
@@ -1536,7 +1536,7 @@ namespace OvenMonitor
 					fileHeader.ProfileHeaderSize = ProfileHeader.size();
 					fileHeader.Reserved1 = 0;
 					fileHeader.Reserved2 = 0;
-					fileHeader.save(fs_);
+					fileHeader.save(fs);
 
 					int count = getSeriesCount();
 
@@ -1545,7 +1545,7 @@ namespace OvenMonitor
 					// header is written, so the header describes the data that follows.
 					updateProfileHeader();
 
-					profileHeader_.save(fs_);
+					profileHeader_.save(fs);
 
 					//channel info
 					for (int i = 0; i < count; i++)
@@ -1555,27 +1555,27 @@ namespace OvenMonitor
 						// A legend text longer than 64 characters makes Array.Copy throw here, leaving
 						// the file partly written.
 						Array.Copy(Encoding.ASCII.GetBytes(name), channelDesc.Name, name.Count());
-						channelDesc.save(fs_);
+						channelDesc.save(fs);
 					}
 					//data info
 
 					for (int i = 0; i < count; i++)
 					{
 						int points_count = chart_.CSeries[i].Points.Count();
-						Raw.serialize(fs_, points_count);
+						Raw.serialize(fs, points_count);
 						DataPointCollection points = chart_.CSeries[i].Points;
 						for (int j = 0; j < points_count; j++)
 						{
 							// Empty points are written as NaN, so each channel keeps its full point
 							// count.
 							double value = (points[j].IsEmpty) ? Double.NaN : points[j].YValues[0];
-							Raw.serialize(fs_, value);
+							Raw.serialize(fs, value);
 						}
 					}
 				}
 				finally
 				{
-					fs_.Close();
+					fs.Close();
 				}
 			}
 			#endregion
@@ -1588,28 +1588,28 @@ namespace OvenMonitor
 			/// </summary>
 			public void OpenProfile(string FileName)
 			{
-				System.IO.Stream fs_ = new System.IO.FileStream(FileName, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.None);
+				System.IO.Stream fs = new System.IO.FileStream(FileName, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.None);
 				try
 				{
 					FileStructures.FileHeader fileHeader = new FileStructures.FileHeader();
-					fileHeader.read(fs_);
+					fileHeader.read(fs);
 					if (fileHeader.FileTag != FILE_TAG)
 					{
-						fs_.Close();
+						fs.Close();
 						throw new Exception("FILE_TAG");
 					}
 					if (fileHeader.FileType != FILE_TYPE)
 					{
-						fs_.Close();
+						fs.Close();
 						throw new Exception("FILE_TYPE");
 					}
 					if (fileHeader.MagicNo != FILE_MAGIC_NO)
 					{
-						fs_.Close();
+						fs.Close();
 						throw new Exception("FILE_MAGIC_NO");
 					}
 
-					this.profileHeader_.read(fs_);
+					this.profileHeader_.read(fs);
 
 					int count = profileHeader_.ProfileDescriptor.ChannelCount;
 					// Series are created from the channel count in the file, in place of any the chart
@@ -1620,7 +1620,7 @@ namespace OvenMonitor
 					for (int i = 0; i < count; i++)
 					{
 						FileStructures.ChannelDescription channelDesc = new FileStructures.ChannelDescription();
-						channelDesc.read(fs_);
+						channelDesc.read(fs);
 						chart_.CSeries[i].LegendText = Encoding.ASCII.GetString(channelDesc.Name);
 						chart_.FSeries[i].LegendText = Encoding.ASCII.GetString(channelDesc.Name);
 						// Names are stored null-padded to 64 bytes. Trimming the trailing zeros gives
@@ -1633,7 +1633,7 @@ namespace OvenMonitor
 					for (int i = 0; i < count; i++)
 					{
 						int points_count = 0;
-						points_count = (int)Raw.deserialize(fs_, points_count);
+						points_count = (int)Raw.deserialize(fs, points_count);
 						// Sample times are not stored. They are rebuilt at a fixed one-second step
 						// starting one second after DateTime(0), so point j of every channel sits at
 						// j+1 seconds.
@@ -1642,7 +1642,7 @@ namespace OvenMonitor
 						for (int j = 0; j < points_count; j++)
 						{
 							start_time = start_time.AddSeconds(1);
-							value = (double)Raw.deserialize(fs_, value);
+							value = (double)Raw.deserialize(fs, value);
 							// Goes through addValue so the Fahrenheit twin series is filled as well.
 							// This also marks the chart as unsaved.
 							chart_.addValue(i, start_time, value);
@@ -1652,7 +1652,7 @@ namespace OvenMonitor
 				}
 				finally
 				{
-					fs_.Close();
+					fs.Close();
 				}
 				// Restores the recording date only after all data is read. The chart's date is
 				// left unchanged if reading throws.
